@@ -128,7 +128,7 @@ namespace PriraTor.Connectors.Laserfiche.Client.Actions
                         if (browse_folder.ShowDialog(defaultFolderLocation, pooled_connection.Instance, true) == System.Windows.Forms.DialogResult.OK)
                         {
                             EntryInfo entryInfo = browse_folder.SelectedItemInfo;
-                            if (entryInfo.EntryType == EntryType.Document)
+                            if (entryInfo.EntryType == EntryTypes.Document)
                             {
                                 // ExportFile replaces entryInfo with the exported entry, so the
                                 // reference below uses the path that ExportFile reports.

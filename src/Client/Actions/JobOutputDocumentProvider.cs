@@ -16,11 +16,11 @@ namespace PriraTor.Connectors.Laserfiche.Client.Actions
     {
         #region PRIVATE CONSTANTS
 
-        private const string DEFAULT_FOLDER = "DefaultFolder";
-        private const string DEFAULT_VOLUME = "DefaultVolume";
-        private const string DEFAULT_TEMPLATE = "DefaultTemplate";
-        private const string GENERATE_SEARCHABLE_TEXT = "GenerateSearchableText";
-        private const string IS_ELECTRONIC_FILE = "IsElectronicFile";
+        internal const string DEFAULT_FOLDER = "DefaultFolder";
+        internal const string DEFAULT_VOLUME = "DefaultVolume";
+        internal const string DEFAULT_TEMPLATE = "DefaultTemplate";
+        internal const string GENERATE_SEARCHABLE_TEXT = "GenerateSearchableText";
+        internal const string IS_ELECTRONIC_FILE = "IsElectronicFile";
         #endregion
 
         #region PRIVATE FIELDS
