@@ -96,6 +96,17 @@ namespace PriraTor.Connectors.Laserfiche.Tests
         }
 
         /// <summary>
+        /// Runs the service's upload with "Name=Value" built-in fields, "--custom"/"--set" pairs passed as they are.
+        /// </summary>
+        public List<string> Upload(string file, params string[] fields)
+        {
+            var args = new List<string> { "upload", file };
+            foreach (var field in fields)
+                args.AddRange(field.StartsWith("--") ? field.Split(new[] { ' ' }, 2) : new[] { "--field", field });
+            return Run(args.ToArray());
+        }
+
+        /// <summary>
         /// The settings a provider defines, with KEY=VALUE pairs set.
         /// </summary>
         public Settings SettingsOf(object provider, params string[] values)

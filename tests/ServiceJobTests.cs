@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace PriraTor.Connectors.Laserfiche.Tests
@@ -25,10 +26,7 @@ namespace PriraTor.Connectors.Laserfiche.Tests
 
         private void Upload(string file, string folder, params string[] more_fields)
         {
-            var args = new System.Collections.Generic.List<string> { "upload", file, "--field", "Parent Folder/Document=" + folder };
-            foreach (var field in more_fields)
-                args.AddRange(new[] { "--field", field });
-            Assert.Contains("result: Success", _repository.Run(args.ToArray()));
+            Assert.Contains("result: Success", _repository.Upload(file, new[] { "Parent Folder/Document=" + folder }.Concat(more_fields).ToArray()));
         }
 
         [Fact]

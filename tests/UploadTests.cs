@@ -23,17 +23,6 @@ namespace PriraTor.Connectors.Laserfiche.Tests
             _repository.Dispose();
         }
 
-        /// <summary>
-        /// Uploads a file with "Name=Value" built-in fields, "--custom"/"--set" pairs passed as they are.
-        /// </summary>
-        private List<string> Upload(string file, params string[] fields)
-        {
-            var args = new List<string> { "upload", file };
-            foreach (var field in fields)
-                args.AddRange(field.StartsWith("--") ? field.Split(new[] { ' ' }, 2) : new[] { "--field", field });
-            return _repository.Run(args.ToArray());
-        }
-
         private static int Pages(XElement entry)
         {
             return entry.Elements("Page").Count();
@@ -43,7 +32,7 @@ namespace PriraTor.Connectors.Laserfiche.Tests
         public void Upload_IntoAFolderPath_CreatesTheMissingFolders()
         {
             Assert.Equal(new[] { "result: Success", "reference: DOCID | Document ID | 8 | ProviderDocumentIDReference" },
-                Upload(_repository.MakeTiff("scan.tif", "ONE", "TWO"), @"Parent Folder/Document=\Invoices\2025\March"));
+                _repository.Upload(_repository.MakeTiff("scan.tif", "ONE", "TWO"), @"Parent Folder/Document=\Invoices\2025\March"));
 
             Assert.Equal(2, Pages(_repository.StoredEntry(@"\Invoices\2025\March\scan")));
         }
@@ -51,7 +40,7 @@ namespace PriraTor.Connectors.Laserfiche.Tests
         [Fact]
         public void Upload_IntoAParentEntryId_NamesTheDocument()
         {
-            Assert.Contains("result: Success", Upload(_repository.MakeTiff("scan.tif", "ONE"), "Parent Entry ID=4", "Document Name=Letter 1"));
+            Assert.Contains("result: Success", _repository.Upload(_repository.MakeTiff("scan.tif", "ONE"), "Parent Entry ID=4", "Document Name=Letter 1"));
 
             Assert.Equal(1, Pages(_repository.StoredEntry(@"\Letters\Letter 1")));
         }
@@ -59,9 +48,9 @@ namespace PriraTor.Connectors.Laserfiche.Tests
         [Fact]
         public void Upload_WithTemplateTagsLinkAndVolume_StoresThem()
         {
-            Upload(_repository.MakeText("target.txt", "x"), @"Parent Folder/Document=\Letters", "Is Electronic File=Yes");
+            _repository.Upload(_repository.MakeText("target.txt", "x"), @"Parent Folder/Document=\Letters", "Is Electronic File=Yes");
 
-            Assert.Contains("result: Success", Upload(_repository.MakeTiff("inv.tif", "INVOICE"), @"Parent Folder/Document=\Invoices", "Template=Invoice",
+            Assert.Contains("result: Success", _repository.Upload(_repository.MakeTiff("inv.tif", "INVOICE"), @"Parent Folder/Document=\Invoices", "Template=Invoice",
                 "--custom Invoice Number=1001", "--custom Customer Code=ABC-123", "--custom Status=Paid", "--custom Notes:String=first || second",
                 "Tags=Reviewed", "Link Type=Attachment", @"Link To=\Letters\target", "Volume=DEFAULTVOL"));
 
@@ -78,42 +67,42 @@ namespace PriraTor.Connectors.Laserfiche.Tests
         public void Upload_OfTheSameNameAgain_MakesANewVersionOrIsAutoRenamed()
         {
             var file = _repository.MakeTiff("scan.tif", "ONE");
-            Upload(file, @"Parent Folder/Document=\Letters");
+            _repository.Upload(file, @"Parent Folder/Document=\Letters");
 
-            Assert.Equal(new[] { "result: Success", "reference: DOCID | Document ID | 6 | ProviderDocumentIDReference" }, Upload(file, @"Parent Folder/Document=\Letters"));
+            Assert.Equal(new[] { "result: Success", "reference: DOCID | Document ID | 6 | ProviderDocumentIDReference" }, _repository.Upload(file, @"Parent Folder/Document=\Letters"));
             Assert.Equal("true", (string)_repository.StoredEntry(@"\Letters\scan").Attribute("VersionControlled"));
 
             Assert.Equal(new[] { "result: Success", "reference: DOCID | Document ID | 7 | ProviderDocumentIDReference" },
-                Upload(file, @"Parent Folder/Document=\Letters", "--set NamingConflictAction=Auto Rename"));
+                _repository.Upload(file, @"Parent Folder/Document=\Letters", "--set NamingConflictAction=Auto Rename"));
             Assert.NotNull(_repository.StoredEntry(@"\Letters\scan (2)"));
 
             Assert.Equal(new[] { "result: EntityNotFound", "message: Naming conflict action name 'Keep Both' is not valid" },
-                Upload(file, @"Parent Folder/Document=\Letters", "--set NamingConflictAction=Keep Both"));
+                _repository.Upload(file, @"Parent Folder/Document=\Letters", "--set NamingConflictAction=Keep Both"));
         }
 
         [Fact]
         public void Upload_ToAppendPrependOrReplace_ChangesTheImageDocumentsPages()
         {
-            Upload(_repository.MakeTiff("doc.tif", "ONE", "TWO"), @"Parent Folder/Document=\Letters");
+            _repository.Upload(_repository.MakeTiff("doc.tif", "ONE", "TWO"), @"Parent Folder/Document=\Letters");
             var extra = _repository.MakeTiff("extra.tif", "EXTRA");
 
-            Assert.Contains("result: Success", Upload(extra, "Document To Append To=6"));
-            Assert.Contains("result: Success", Upload(extra, @"Document To Prepend To=\Letters", "Document Name=doc"));
+            Assert.Contains("result: Success", _repository.Upload(extra, "Document To Append To=6"));
+            Assert.Contains("result: Success", _repository.Upload(extra, @"Document To Prepend To=\Letters", "Document Name=doc"));
             Assert.Equal(4, Pages(_repository.StoredEntry(@"\Letters\doc")));
 
-            Assert.Contains("result: Success", Upload(extra, "Document To Replace=6"));
+            Assert.Contains("result: Success", _repository.Upload(extra, "Document To Replace=6"));
             Assert.Equal(1, Pages(_repository.StoredEntry(@"\Letters\doc")));
         }
 
         [Fact]
         public void Upload_ToAppendOrPrepend_MergesAnElectronicTiffThroughTheHostsTools()
         {
-            Upload(_repository.MakeTiff("doc.tif", "ONE"), @"Parent Folder/Document=\Letters", "Is Electronic File=Yes");
+            _repository.Upload(_repository.MakeTiff("doc.tif", "ONE"), @"Parent Folder/Document=\Letters", "Is Electronic File=Yes");
             var out_folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(_repository.Files, "out")).FullName;
 
-            Assert.Contains("result: Success", Upload(_repository.MakeTiff("two.tif", "TWO", "THREE"), "Document To Append To=6", "Is Electronic File=Yes"));
-            Assert.Contains("result: Success", Upload(_repository.MakeTiff("zero.tif", "ZERO"), "Document To Prepend To=6", "Is Electronic File=Yes"));
-            Assert.Contains("message: Prepend pages to file", string.Join("\n", Upload(_repository.MakeText("no.txt", "not an image"), "Document To Prepend To=6", "Is Electronic File=Yes")));
+            Assert.Contains("result: Success", _repository.Upload(_repository.MakeTiff("two.tif", "TWO", "THREE"), "Document To Append To=6", "Is Electronic File=Yes"));
+            Assert.Contains("result: Success", _repository.Upload(_repository.MakeTiff("zero.tif", "ZERO"), "Document To Prepend To=6", "Is Electronic File=Yes"));
+            Assert.Contains("message: Prepend pages to file", string.Join("\n", _repository.Upload(_repository.MakeText("no.txt", "not an image"), "Document To Prepend To=6", "Is Electronic File=Yes")));
 
             _repository.Run("download", @"\Letters\doc", out_folder);
             using (var image = System.Drawing.Image.FromFile(System.IO.Path.Combine(out_folder, "doc.tif")))
@@ -124,7 +113,7 @@ namespace PriraTor.Connectors.Laserfiche.Tests
         [Fact]
         public void Upload_WithGenerateSearchableText_MakesTheTextFoundByATextSearch()
         {
-            Assert.Contains("result: Success", Upload(_repository.MakeTiff("report.tif", "QUARTERLY ZEBRA REPORT"), @"Parent Folder/Document=\Letters",
+            Assert.Contains("result: Success", _repository.Upload(_repository.MakeTiff("report.tif", "QUARTERLY ZEBRA REPORT"), @"Parent Folder/Document=\Letters",
                 "Generate Searchable Text=Yes", "--set OCR Performance=Accuracy"));
 
             Assert.Equal(new[] { "result: Successful", @"found: Id=6 | Name=report | FullPath=\Letters\report | EntryType=document" },
@@ -137,12 +126,12 @@ namespace PriraTor.Connectors.Laserfiche.Tests
             var file = _repository.MakeTiff("scan.tif", "ONE");
 
             Assert.Equal(new[] { "result: EntityNotFound", "message: Customer Code must look like ABC-123" },
-                Upload(file, @"Parent Folder/Document=\Letters", "Template=Invoice", "--custom Customer Code=abc"));
-            Assert.Contains("message: One or more required fields in the selected template have not been filled in.", string.Join("\n", Upload(file, @"Parent Folder/Document=\Letters", "Template=Invoice", "--custom Invoice Number=7 || ")));
+                _repository.Upload(file, @"Parent Folder/Document=\Letters", "Template=Invoice", "--custom Customer Code=abc"));
+            Assert.Contains("message: One or more required fields in the selected template have not been filled in.", string.Join("\n", _repository.Upload(file, @"Parent Folder/Document=\Letters", "Template=Invoice", "--custom Invoice Number=7 || ")));
             Assert.Equal(new[] { "result: EntityNotFound", "message: Upload document failed: Volume 'ARCHIVE' is read-only." },
-                Upload(file, @"Parent Folder/Document=\Letters", "Volume=ARCHIVE"));
+                _repository.Upload(file, @"Parent Folder/Document=\Letters", "Volume=ARCHIVE"));
             Assert.Equal(new[] { "result: EntityNotFound", "message: Upload document failed: Tag 'Nope' not found." },
-                Upload(file, @"Parent Folder/Document=\Archive", "Tags=Nope"));
+                _repository.Upload(file, @"Parent Folder/Document=\Archive", "Tags=Nope"));
         }
     }
 }

@@ -48,7 +48,6 @@ namespace PriraTor.Connectors.Laserfiche.Controls
         public FieldRow_Control(TemplateFieldInfo field, bool is_extra_value = false)
         {
             Field = field;
-            IsExtraValue = is_extra_value;
             Name = "field_" + field.Name;
             Size = new Size(430, 27);
             Margin = new Padding(0);
@@ -99,10 +98,6 @@ namespace PriraTor.Connectors.Laserfiche.Controls
         /// </summary>
         public TemplateFieldInfo Field { get; }
 
-        /// <summary>
-        /// Whether this is an added value row of a multi-valued field.
-        /// </summary>
-        public bool IsExtraValue { get; }
 
         /// <summary>
         /// The value entered or chosen, trimmed; empty when there is none. Setting a value that a

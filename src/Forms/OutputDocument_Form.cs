@@ -91,14 +91,6 @@ namespace PriraTor.Connectors.Laserfiche.Forms
         }
         #endregion
 
-        #region PUBLIC PROPERTIES
-
-        /// <summary>
-        /// The document created by OK, or null.
-        /// </summary>
-        public EntryInfo CreatedEntry { get; private set; }
-        #endregion
-
         #region PUBLIC METHODS
 
         /// <summary>
@@ -115,7 +107,6 @@ namespace PriraTor.Connectors.Laserfiche.Forms
             _client = client;
             _settings = settings;
             _documentReferences = document_references;
-            CreatedEntry = null;
             status_label.Text = "";
 
             folder_textbox.Text = string.IsNullOrWhiteSpace(settings.DefaultEntryPath) ? "\\" : settings.DefaultEntryPath;
@@ -345,7 +336,6 @@ namespace PriraTor.Connectors.Laserfiche.Forms
                     return;
                 }
 
-                CreatedEntry = entry;
                 var id = entry.ID.ToString();
                 _context.LogDebugMessage(LogLevel.Information, $"Created document '{entry.FullPath}' (ID {id})");
                 _documentReferences.Add("DOCID", "Document ID", id, id, id, DocumentReferenceTypes.ID);

@@ -225,9 +225,6 @@ namespace Laserfiche.RepositoryAccess
 
         /// <summary>The source end's label.</summary>
         public string SourceLabel => data.SourceLabel;
-
-        /// <summary>The target end's label.</summary>
-        public string TargetLabel => data.TargetLabel;
     }
 
     /// <summary>Reads link types.</summary>

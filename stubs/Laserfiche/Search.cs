@@ -37,13 +37,11 @@ namespace Laserfiche.RepositoryAccess
     /// <summary>Settings of a folder listing.</summary>
     public class EntryListingSettings
     {
-        internal readonly HashSet<SystemColumn> Columns = new HashSet<SystemColumn>();
-
         /// <summary>Which entries to list.</summary>
         public EntryTypeFilter EntryFilter { get; set; }
 
-        /// <summary>Adds a column (all can be read anyway).</summary>
-        public void AddColumn(SystemColumn column) => Columns.Add(column);
+        /// <summary>Adds a column; every column can be read anyway, so this changes nothing.</summary>
+        public void AddColumn(SystemColumn column) { }
     }
 
     /// <summary>Settings of a search result listing.</summary>

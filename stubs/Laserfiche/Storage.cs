@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
 using static Laserfiche.RepositoryAccess.LaserficheRepositoryException;
@@ -193,14 +192,13 @@ namespace Laserfiche.RepositoryAccess
     internal sealed class RepositoryStore
     {
         private static readonly Dictionary<string, RepositoryStore> stores = new Dictionary<string, RepositoryStore>();
-        private readonly string folder, data_file, files_folder;
+        private readonly string data_file, files_folder;
         private RepositoryData data;
         private DateTime stamp;
         private long length;
 
         private RepositoryStore(string folder)
         {
-            this.folder = folder;
             data_file = Path.Combine(folder, "repository.xml");
             files_folder = Path.Combine(folder, "files");
         }
@@ -237,26 +235,21 @@ namespace Laserfiche.RepositoryAccess
         {
             lock (this)
             {
-                using (LockFile())
+                Refresh();
+                try
                 {
-                    Refresh();
-                    try
+                    var result = writer(data);
+                    using (var xml_writer = XmlWriter.Create(data_file, new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) }))
                     {
-                        var result = writer(data);
-                        var temp_file = data_file + ".tmp";
-                        using (var xml_writer = XmlWriter.Create(temp_file, new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) }))
-                        {
-                            new XDocument(XmlMapper.ToXml(data, "Repository")).Save(xml_writer);
-                        }
-                        File.Replace(temp_file, data_file, null);
-                        Remember(new FileInfo(data_file));
-                        return result;
+                        new XDocument(XmlMapper.ToXml(data, "Repository")).Save(xml_writer);
                     }
-                    catch
-                    {
-                        data = null;
-                        throw;
-                    }
+                    Remember(new FileInfo(data_file));
+                    return result;
+                }
+                catch
+                {
+                    data = null;
+                    throw;
                 }
             }
         }
@@ -296,26 +289,6 @@ namespace Laserfiche.RepositoryAccess
         }
 
         private void Remember(FileInfo info) => (stamp, length) = (info.LastWriteTimeUtc, info.Length);
-
-        // Keeps other processes from writing meanwhile; a lock file older than 30 s is stale.
-        private IDisposable LockFile()
-        {
-            var lock_file = Path.Combine(folder, "repository.lock");
-            for (var waited = 0; ; waited += 20)
-            {
-                try
-                {
-                    return new FileStream(lock_file, FileMode.CreateNew, FileAccess.Write, FileShare.None, 1, FileOptions.DeleteOnClose);
-                }
-                catch (IOException e)
-                {
-                    if (waited > 10000) throw Fail($"The repository in '{folder}' is busy: {e.Message}", e);
-                    var info = new FileInfo(lock_file);
-                    if (info.Exists && info.LastWriteTimeUtc < DateTime.UtcNow.AddSeconds(-30)) File.Delete(lock_file);
-                    Thread.Sleep(20);
-                }
-            }
-        }
     }
 
     #endregion

@@ -18,10 +18,6 @@ namespace PriraTor.Connectors.Sdk
         public string SelectedType { get; set; }
 
         public List<string> FieldTypes { get; set; }
-
-        public int MaxLength { get; set; }
-
-        public ValueRequiredTypes ValueRequired { get; set; }
     }
 
     /// <summary>
@@ -40,7 +36,7 @@ namespace PriraTor.Connectors.Sdk
 
         void IFieldSetDefinition.AddField(string name, string default_value, bool is_document_name, IEnumerable<string> field_types, string selected_type, int min_length, int max_length, ValueRequiredTypes value_required)
         {
-            _builtin.Add(NewField(name, default_value, field_types, selected_type, max_length, value_required));
+            _builtin.Add(NewField(name, default_value, field_types, selected_type));
         }
 
         #endregion
@@ -54,7 +50,7 @@ namespace PriraTor.Connectors.Sdk
 
         void ICustomFields.AddField(string name, string default_value, bool is_document_name, IEnumerable<string> field_types, string selected_type, int min_length, int max_length, ValueRequiredTypes value_required)
         {
-            _custom.Add(NewField(name, default_value, field_types, selected_type, max_length, value_required));
+            _custom.Add(NewField(name, default_value, field_types, selected_type));
         }
 
         #endregion
@@ -100,7 +96,7 @@ namespace PriraTor.Connectors.Sdk
             {
                 if (!AllowArbitraryFieldNameEntry)
                     throw new KeyNotFoundException($"Custom field '{name}' is not defined");
-                field = NewField(name, "", AvailableFieldTypes, type, 0, ValueRequiredTypes.Optional);
+                field = NewField(name, "", AvailableFieldTypes, type);
                 _custom.Add(field);
             }
             if (!string.IsNullOrEmpty(type))
@@ -112,9 +108,9 @@ namespace PriraTor.Connectors.Sdk
             field.Value = value;
         }
 
-        private static UploadField NewField(string name, string default_value, IEnumerable<string> field_types, string selected_type, int max_length, ValueRequiredTypes value_required)
+        private static UploadField NewField(string name, string default_value, IEnumerable<string> field_types, string selected_type)
         {
-            return new UploadField { Name = name, Value = default_value, FieldTypes = field_types.ToList(), SelectedType = selected_type, MaxLength = max_length, ValueRequired = value_required };
+            return new UploadField { Name = name, Value = default_value, FieldTypes = field_types.ToList(), SelectedType = selected_type };
         }
 
         #endregion
