@@ -21,10 +21,17 @@ namespace PriraTor.Connectors.Laserfiche.Tests
         }
 
         [Fact]
-        public void CheckUserAuth_WithAdminsPassword_Succeeds()
+        public void CheckUserAuth_WithAdminsPassword_SucceedsAndHandsItsConnectionBack()
         {
             using (var repository = new TestRepository())
+            {
                 Assert.Equal(StatusCodes.Successful, CheckUserAuth(repository).Status);
+
+                var log = new System.IO.StringWriter();
+                repository.Context.Log = log;
+                repository.Connector.Service.CheckUserAuth(repository.Context, repository.Connector.ConnectionSettings, new ClientAuthorisation());
+                Assert.Contains("Reusing pooled Laserfiche connection", log.ToString());
+            }
         }
 
         [Fact]

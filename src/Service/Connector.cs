@@ -152,9 +152,9 @@ namespace PriraTor.Connectors.Laserfiche.Service
         {
             try
             {
-                // The returned pooled connection is discarded without release; this call only
-                // proves that connect and login succeed with these settings.
-                GetOrCreateConnection(context, connection_settings);
+                // The pooled connection is handed straight back; this call only proves that
+                // connect and login succeed with these settings.
+                GetOrCreateConnection(context, connection_settings).Dispose();
                 return new ActionResult(StatusCodes.Successful);
             }
             catch (AuthenticationException ex)
