@@ -48,13 +48,14 @@ namespace PriraTor.Connectors.Laserfiche.Tests
         }
 
         [Fact]
-        public void CheckUserAuth_WithWindowsAuthentication_SignsInAsTheListedAccount()
+        public void CheckUserAuth_WithWindowsAuthentication_SignsInAsTheListedAccountOrTheGivenCredentials()
         {
             using (var listed = new TestRepository(xml => xml.Replace("<WindowsAccount>root</WindowsAccount>", $"<WindowsAccount>{Environment.UserName}</WindowsAccount>")))
             using (var unlisted = new TestRepository(xml => xml.Replace("<WindowsAccount>root</WindowsAccount>", "")))
             {
-                Assert.Equal(StatusCodes.Successful, CheckUserAuth(listed, "AuthMethod=Windows", "Password=ignored").Status);
-                Assert.Equal(StatusCodes.AuthenticationFailed, CheckUserAuth(unlisted, "AuthMethod=Windows").Status);
+                Assert.Equal(StatusCodes.Successful, CheckUserAuth(listed, "AuthMethod=Windows", "UserName=", "Password=").Status);
+                Assert.Equal(StatusCodes.AuthenticationFailed, CheckUserAuth(unlisted, "AuthMethod=Windows", "UserName=", "Password=").Status);
+                Assert.Equal(StatusCodes.AuthenticationFailed, CheckUserAuth(listed, "AuthMethod=Windows", "UserName=admin", "Password=wrong").Status);
             }
         }
 

@@ -115,13 +115,10 @@ namespace PriraTor.Connectors.Laserfiche.Service
                 SecurePort = connection_settings[SECURE_PORT].ValueAs<int>(),
                 UseSsl = connection_settings[USE_SSL].Checked
             };
-            // Username and password are read only for Laserfiche login; with Windows
-            // authentication they stay unset even if the user filled them in.
-            if (settings.AuthenticationType == AuthenticationTypes.Laserfiche)
-            {
-                settings.Username = connection_settings[USERNAME].Value;
-                settings.Password = connection_settings[PASSWORD].Value;
-            }
+            // Username and password are read for both methods: Laserfiche login uses them, and
+            // Windows authentication signs in with them as explicit Windows credentials.
+            settings.Username = connection_settings[USERNAME].Value;
+            settings.Password = connection_settings[PASSWORD].Value;
             return settings;
         }
 
