@@ -40,10 +40,14 @@ namespace PriraTor.Connectors.Laserfiche.Client
         #region PRIVATE FIELDS
 
         /// <summary>
-        /// The pool is created lazily on the first connection and dropped on Unload. Its field is
-        /// not synchronised, so concurrent first calls could each create one.
+        /// The pool is created lazily on the first connection and dropped on Unload.
         /// </summary>
         private ConnectionPool _connectionPool;
+
+        /// <summary>
+        /// Guards the creation of the connection pool, so concurrent first calls create one.
+        /// </summary>
+        private readonly object _connectionPoolLock = new object();
         #endregion
 
         #region PUBLIC PROPERTIES
@@ -137,12 +141,15 @@ namespace PriraTor.Connectors.Laserfiche.Client
             {
                 var settings = ParseConnectionSettings(context, connection_settings);
 
-                if (_connectionPool == null)
+                lock (_connectionPoolLock)
                 {
-                    context.LogDebugMessage(LogLevel.Minor, "Creating connection pool: MaxSize=50");
-                    // Only the first call's size of 50 applies; later calls reuse the existing
-                    // pool.
-                    _connectionPool = new ConnectionPool(50);
+                    if (_connectionPool == null)
+                    {
+                        context.LogDebugMessage(LogLevel.Minor, "Creating connection pool: MaxSize=50");
+                        // Only the first call's size of 50 applies; later calls reuse the existing
+                        // pool.
+                        _connectionPool = new ConnectionPool(50);
+                    }
                 }
 
                 client = _connectionPool.Acquire(context, settings);

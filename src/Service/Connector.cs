@@ -51,6 +51,11 @@ namespace PriraTor.Connectors.Laserfiche.Service
         /// </summary>
         private ConnectionPool _connectionPool;
 
+        /// <summary>
+        /// Guards the creation of the connection pool.
+        /// </summary>
+        private readonly object _connectionPoolLock = new object();
+
         public void RegisterActions(IContext context, IConnectorActions actions)
         {
             actions.RegsiterType<IBrowse, DocumentAndFolderBrowseProvider>(() => new DocumentAndFolderBrowseProvider(this));
@@ -94,10 +99,13 @@ namespace PriraTor.Connectors.Laserfiche.Service
             // The pool is created lazily on first use and reused for every later call, whatever
             // settings are passed; Unload disposes it and clears the field so the next call builds
             // a new one.
-            if (_connectionPool == null)
+            lock (_connectionPoolLock)
             {
-                logger.LogDebugMessage((LogLevel)LogLevels.Debug, $"Creating connection pool: MaxSize=50");
-                _connectionPool = new ConnectionPool(50);
+                if (_connectionPool == null)
+                {
+                    logger.LogDebugMessage((LogLevel)LogLevels.Debug, $"Creating connection pool: MaxSize=50");
+                    _connectionPool = new ConnectionPool(50);
+                }
             }
             // Each settings parse yields a fresh ConnectionSettings, so the pool receives new
             // values on every acquire, including any edited server, port or credentials.
