@@ -1368,10 +1368,9 @@ namespace PriraTor.Connectors.Laserfiche.Library
 					}
 				case TemplateFieldTypes.Long:
 					{
-						// Long is parsed as uint, so negative numbers and values above
-						// 4,294,967,295 fail here. Values between 3,999,999,999 and that limit
-						// pass this check.
-						if (uint.TryParse(s, out uint long_value))
+						// Long is parsed as uint and held to the stated limit, so negative numbers
+						// and values above 3,999,999,999 fail here.
+						if (uint.TryParse(s, out uint long_value) && long_value <= 3999999999)
 						{
 							return long_value;
 						}
@@ -1387,9 +1386,8 @@ namespace PriraTor.Connectors.Laserfiche.Library
 					}
 				case TemplateFieldTypes.Short:
 					{
-						// Short is parsed as ushort, so anything from 0 to 65,535 passes this
-						// check.
-						if (ushort.TryParse(s, out ushort short_value))
+						// Short is parsed as ushort and held to the stated limit of 64,999.
+						if (ushort.TryParse(s, out ushort short_value) && short_value <= 64999)
 						{
 							return short_value;
 						}
