@@ -99,21 +99,21 @@ namespace PriraTor.Connectors.Laserfiche.Tests
         {
             Upload(_repository.MakeText("Invoice 7.txt", "x"), @"\Invoices", "Is Electronic File=Yes");
 
-            Assert.Equal(new[] { "result: Successful", @"found: Id=6 | Name=Invoice 7 | FullPath=\Invoices\Invoice 7 | EntryType=document" },
+            Assert.Equal(new[] { "result: Successful", "columns: Name=Name | Id=ID", @"found: Id=6 | Name=Invoice 7 | FullPath=\Invoices\Invoice 7 | EntryType=document" },
                 _repository.Run("search", "Documents", "AND", "Name", "IsEqualTo", "invoice 7"));
-            Assert.Equal(new[] { "result: Successful", @"found: Id=2 | Name=Invoices | FullPath=\Invoices | EntryType=folder" },
+            Assert.Equal(new[] { "result: Successful", "columns: Name=Name | Id=ID", @"found: Id=2 | Name=Invoices | FullPath=\Invoices | EntryType=folder" },
                 _repository.Run("search", "Folders", "AND", "Name", "StartsWith", "Invoice"));
             Assert.Equal(2, _repository.Run("search", "Documents and Folders", "OR", "Name", "EndsWith", "7", "Name", "EndsWith", "ters").FindAll(l => l.StartsWith("found:")).Count);
-            Assert.Equal(new[] { "result: Successful", @"found: Id=5 | Name=Archive | FullPath=\Archive | EntryType=folder" },
+            Assert.Equal(new[] { "result: Successful", "columns: Name=Name | Id=ID", @"found: Id=5 | Name=Archive | FullPath=\Archive | EntryType=folder" },
                 _repository.Run("search", "Documents and Folders", "AND", "Name", "Contains", "rch"));
         }
 
         [Fact]
         public void Search_WithinAParentFolderOrParentEntry_AndCappedByMaxResults()
         {
-            Assert.Equal(new[] { "result: Successful", @"found: Id=3 | Name=2024 | FullPath=\Invoices\2024 | EntryType=folder" },
+            Assert.Equal(new[] { "result: Successful", "columns: Name=Name | Id=ID", @"found: Id=3 | Name=2024 | FullPath=\Invoices\2024 | EntryType=folder" },
                 _repository.Run("search", "Folders", "AND", "Name", "Contains", "2", "--set", @"ParentFolder=\Invoices"));
-            Assert.Equal(new[] { "result: Successful" }, _repository.Run("search", "Folders", "AND", "Name", "Contains", "2", "--parent", "4"));
+            Assert.Equal(new[] { "result: Successful", "columns: Name=Name | Id=ID" }, _repository.Run("search", "Folders", "AND", "Name", "Contains", "2", "--parent", "4"));
             Assert.Equal(2, _repository.Run("search", "Folders", "AND", "Name", "Contains", "*", "--set", "MaxResults=2").FindAll(l => l.StartsWith("found:")).Count);
         }
 

@@ -116,7 +116,7 @@ namespace PriraTor.Connectors.Laserfiche.Tests
             Assert.Contains("result: Success", _repository.Upload(_repository.MakeTiff("report.tif", "QUARTERLY ZEBRA REPORT"), @"Parent Folder/Document=\Letters",
                 "Generate Searchable Text=Yes", "--set OCR Performance=Accuracy"));
 
-            Assert.Equal(new[] { "result: Successful", @"found: Id=6 | Name=report | FullPath=\Letters\report | EntryType=document" },
+            Assert.Equal(new[] { "result: Successful", "columns: Name=Name | Id=ID", @"found: Id=6 | Name=report | FullPath=\Letters\report | EntryType=document" },
                 _repository.Run("search", "Documents", "AND", "Text", "Contains", "zebra"));
         }
 

@@ -197,6 +197,8 @@ client actions: import TARGET_DIR | output FILE [--previous-folder PATH] | kfi-b
                             query.Filters.Add(new SearchFilter { FieldId = args[i], Operator = (FilterOperators)Enum.Parse(typeof(FilterOperators), args[i + 1], true), Value = args[i + 2] });
                         var result = provider.SearchNodesAsync(Context, connection, auth, SettingsOf(provider), query, _options["--parent"].LastOrDefault(), none).Result;
                         Print(result.Status, result.Message);
+                        if (result.Columns != null)
+                            _output.WriteLine("columns: " + string.Join(" | ", result.Columns.Select(c => $"{c.Id}={c.Name}")));
                         foreach (var node in result.Nodes ?? Enumerable.Empty<SearchNode>())
                             _output.WriteLine("found: " + string.Join(" | ", node.Properties.Select(p => $"{p.Key}={p.Value}")));
                         return 0;

@@ -399,9 +399,10 @@ namespace PriraTor.Connectors.Sdk.Service.Actions.Search
     /// </summary>
     public class SearchNodesResult : ActionResult
     {
-        public SearchNodesResult(StatusCodes status, IEnumerable<SearchNode> nodes) : base(status)
+        public SearchNodesResult(StatusCodes status, IEnumerable<SearchNode> nodes, IEnumerable<NodeProperty> columns = null) : base(status)
         {
             Nodes = nodes;
+            Columns = columns;
         }
 
         public SearchNodesResult(StatusCodes status, string message) : base(status, message)
@@ -409,6 +410,8 @@ namespace PriraTor.Connectors.Sdk.Service.Actions.Search
         }
 
         public IEnumerable<SearchNode> Nodes { get; }
+
+        public IEnumerable<NodeProperty> Columns { get; }
     }
 }
 

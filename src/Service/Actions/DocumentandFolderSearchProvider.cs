@@ -180,7 +180,7 @@ namespace PriraTor.Connectors.Laserfiche.Service.Actions
                     columns.Add(new NodeProperty("Name", "Name", NodePropertyTypes.String));
                     columns.Add(new NodeProperty("Id", "ID", NodePropertyTypes.Integer));
 
-                    return new SearchNodesResult(StatusCodes.Successful, searchResults);
+                    return new SearchNodesResult(StatusCodes.Successful, searchResults, columns);
                 }
             }
             catch (RuntimeNotFoundException rnf)
